@@ -196,8 +196,8 @@ namespace TimbradoTelmevik.Proceso
 
         /// <summary>
         /// Builds the local-taxes complement from three lists: totals, withheld taxes and
-        /// transferred taxes. A complement is added only when withholdings exist or their total is
-        /// above zero.
+        /// transferred taxes. A complement is added only when withholdings or transfers exist or
+        /// either total is above zero.
         /// </summary>
         private void LLenaImpuestosLocales()
         {
@@ -309,9 +309,9 @@ namespace TimbradoTelmevik.Proceso
                 impuesto.TrasladosLocales = listatras.ToArray(); 
             }
 
-            // Transferred local taxes alone do not create the complement. It is created only when
-            // there are withholdings or TotaldeRetenciones is above zero.
-            if ((listaret.Count > 0) || (impuesto.TotaldeRetenciones>0))
+            // The complement is created when there are withholdings or transfers, or either total
+            // is above zero.
+            if ((listaret.Count > 0) || (listatras.Count > 0) || (impuesto.TotaldeRetenciones>0) || (impuesto.TotaldeTraslados>0))
             {
                 List<XmlElement> anyElements = new List<XmlElement>();
                 //Pasamos nuestro objeto XML a un string y creamos un objeto XmlDocument para
@@ -1518,9 +1518,8 @@ namespace TimbradoTelmevik.Proceso
                 retenciones=new List<string>();
             }
             
-            // The arrays are assigned after all parsing. A "total" line inside Procesatrasladados
-            // replaces comprobante.Impuestos with a new object, so values set on the earlier
-            // object are not kept.
+            // The arrays are assigned after all parsing, on the Impuestos object that the "total"
+            // lines may already have created.
             if (listatrasladados.Count > 0) {
                 if (comprobante.Impuestos == null) {
                     comprobante.Impuestos = new ComprobanteImpuestos();
@@ -1655,10 +1654,9 @@ namespace TimbradoTelmevik.Proceso
 
                         if (impuestoname == "total"){
                             if (!string.IsNullOrEmpty(valor)){
-								// A new ComprobanteImpuestos replaces any existing one, so this
-								// total is stored on a fresh object each time a total line
-								// appears.
-								ComprobanteImpuestos cIm = new ComprobanteImpuestos();
+								// The total is stored on the existing ComprobanteImpuestos, which
+								// is created only if none exists yet, so earlier values are kept.
+								ComprobanteImpuestos cIm = comprobante.Impuestos ?? new ComprobanteImpuestos();
 								cIm.TotalImpuestosTrasladados = Convert.ToDecimal(valor);
 								cIm.TotalImpuestosTrasladadosSpecified=true;
 								comprobante.Impuestos = cIm;
@@ -1827,9 +1825,8 @@ namespace TimbradoTelmevik.Proceso
                         if (itemretencion != null) listretenido.Add(itemretencion);
                         retenidolist = new List<string>();
                     }
-                    // Only lowercased, not trimmed, so a header with trailing spaces matches no
-                    // case below.
-                    encabezado = linea.ToLower();
+                    // Lowercased and trimmed, like every other header read.
+                    encabezado = linea.ToLower().Trim();
                 }
                 switch (encabezado) {
                     case "[conceptos]":
