@@ -13,6 +13,7 @@ using System.Xml.Schema;
 using System.Xml.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Net;
+using System.Security;
 
 
 namespace TimbradoTelmevik
@@ -82,8 +83,8 @@ namespace TimbradoTelmevik
         //---------- xlst  
         XslCompiledTransform xsltCadenaOriginal = null;
         /// <summary>
-        /// The download starts asynchronously and any exception is swallowed. The caller does not
-        /// rely on this call finishing; it keeps calling until the file shows up on disk.
+        /// The download runs over HTTPS and returns once the file is written; any exception is
+        /// swallowed, and a failed download leaves no file behind for the caller to load.
         /// </summary>
         private static void descargaXslts(string xsltPath)
         {
@@ -91,7 +92,7 @@ namespace TimbradoTelmevik
             {
                 using (var wc = new WebClient())
                 {
-                    wc.DownloadFileAsync(new Uri("http://www.sat.gob.mx/sitio_internet/cfd/3/cadenaoriginal_3_2/cadenaoriginal_3_2.xslt"), xsltPath);
+                    wc.DownloadFile(new Uri("https://www.sat.gob.mx/sitio_internet/cfd/3/cadenaoriginal_3_2/cadenaoriginal_3_2.xslt"), xsltPath);
                     wc.Dispose();
                 }
             }
@@ -101,20 +102,21 @@ namespace TimbradoTelmevik
         /// <summary>
         /// Produces the invoice's original chain by running the tax authority's stylesheet over the
         /// XML. The compiled stylesheet is cached in xsltCadenaOriginal, so only the first call
-        /// touches the disk or the network.
+        /// that loads it touches the disk or the network; after a failed load the next call
+        /// tries again.
         /// </summary>
         private string generaCO(string xml)
         {
-            if (xsltCadenaOriginal == null)
+            if (xsltCadenaOriginal == null || xsltCadenaOriginal.OutputSettings == null)
             {
                 // The stylesheet is kept next to the executing assembly, under the file name taken
                 // from its URL.
                 string _xsltPathLocalC = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + "\\" + Path.GetFileName("http://www.sat.gob.mx/sitio_internet/cfd/3/cadenaoriginal_3_2/cadenaoriginal_3_2.xslt");
-                while (!File.Exists(_xsltPathLocalC)) descargaXslts(_xsltPathLocalC);
+                if (!File.Exists(_xsltPathLocalC)) descargaXslts(_xsltPathLocalC);
 
                 xsltCadenaOriginal = new XslCompiledTransform();
-                // The arguments turn the document() function off and embedded script on.
-                XsltSettings settings = new XsltSettings(false, true);
+                // The arguments turn the document() function and embedded script off.
+                XsltSettings settings = new XsltSettings(false, false);
                 // Load is repeated until OutputSettings is set, which is how this code tells that
                 // the stylesheet compiled.
                 while (xsltCadenaOriginal.OutputSettings == null)
@@ -504,9 +506,9 @@ namespace TimbradoTelmevik
         }
 
         /// <summary>
-        /// Builds the detallista addenda by string concatenation. Field values are inserted into
-        /// the markup as they are. Optional header values that are null leave out their elements,
-        /// but the wrapper elements are always written.
+        /// Builds the detallista addenda by string concatenation. Text field values are escaped
+        /// before they are inserted into the markup. Optional header values that are null leave
+        /// out their elements, but the wrapper elements are always written.
         /// </summary>
         private string detalle(Detallista detallista, List<Detalle> detalles)
         {
@@ -516,17 +518,16 @@ namespace TimbradoTelmevik
             string cadena = "";
             cadena = cadena + "<detallista:detallista type=\"SimpleInvoiceType\" documentStructureVersion=\"AMC8.1\" documentStatus=\"ORIGINAL\" contentVersion=\"1.3.1\">\n\t\t";
             if (detallista.entityType != null)
-            { cadena = cadena + "<detallista:requestForPaymentIdentification><detallista:entityType>" + detallista.entityType + "</detallista:entityType></detallista:requestForPaymentIdentification>\n\t\t"; }
+            { cadena = cadena + "<detallista:requestForPaymentIdentification><detallista:entityType>" + SecurityElement.Escape(detallista.entityType) + "</detallista:entityType></detallista:requestForPaymentIdentification>\n\t\t"; }
             //-----------------specialinstruction---------
             bool first;
             first = true;
             cadena = cadena + "<detallista:specialInstruction ";
-            // The code attribute is written with a space on each side of the value, giving code="
-            // ZZZ ".
-            cadena = cadena + (detallista.code != null ? "code=\" " + detallista.code + " \"" : "");
+            // The code attribute is written as the value alone, giving code="ZZZ".
+            cadena = cadena + (detallista.code != null ? "code=\"" + detallista.code + "\"" : "");
             // The text is totalAmount in Spanish words, upper-cased, followed by the currency and
             // wrapped in parentheses.
-            cadena = cadena + "><detallista:text>(" + Convierte(detallista.totalAmount).ToUpper() + " " + detallista.Moneda + ".)</detallista:text></detallista:specialInstruction>\n\t\t";
+            cadena = cadena + "><detallista:text>(" + Convierte(detallista.totalAmount).ToUpper() + " " + SecurityElement.Escape(detallista.Moneda) + ".)</detallista:text></detallista:specialInstruction>\n\t\t";
 
 
             // -----------------------orderIdentification
@@ -534,39 +535,39 @@ namespace TimbradoTelmevik
             {
                 if (detallista.fechaOrdenCompra != null)
                 {
-                    cadena = cadena + "<detallista:orderIdentification>\n\t\t<detallista:referenceIdentification type=\"ON\">" + detallista.ordenCompra + "</detallista:referenceIdentification>\n\t\t<detallista:ReferenceDate>" + detallista.fechaOrdenCompra + "</detallista:ReferenceDate>\n\t\t</detallista:orderIdentification>\n\t\t";
+                    cadena = cadena + "<detallista:orderIdentification>\n\t\t<detallista:referenceIdentification type=\"ON\">" + SecurityElement.Escape(detallista.ordenCompra) + "</detallista:referenceIdentification>\n\t\t<detallista:ReferenceDate>" + SecurityElement.Escape(detallista.fechaOrdenCompra) + "</detallista:ReferenceDate>\n\t\t</detallista:orderIdentification>\n\t\t";
                 }
                 else
                 {
-                    cadena = cadena + "<detallista:orderIdentification>\n\t\t<detallista:referenceIdentification type=\"ON\">" + detallista.ordenCompra + "</detallista:referenceIdentification>\n\t\t</detallista:orderIdentification>\n\t\t";
+                    cadena = cadena + "<detallista:orderIdentification>\n\t\t<detallista:referenceIdentification type=\"ON\">" + SecurityElement.Escape(detallista.ordenCompra) + "</detallista:referenceIdentification>\n\t\t</detallista:orderIdentification>\n\t\t";
                 }
             }
             //----------------------AdditionalInformation-------------
             if (detallista.codigoReferencia != null)
             {
-                cadena = cadena + "<detallista:AdditionalInformation>\n\t\t<detallista:referenceIdentification type=\"DQ\">" + detallista.codigoReferencia + "</detallista:referenceIdentification></detallista:AdditionalInformation>\n\t\t";
+                cadena = cadena + "<detallista:AdditionalInformation>\n\t\t<detallista:referenceIdentification type=\"DQ\">" + SecurityElement.Escape(detallista.codigoReferencia) + "</detallista:referenceIdentification></detallista:AdditionalInformation>\n\t\t";
             }
             //-----------------DeliveryNote--------------------
             cadena = cadena + "<detallista:DeliveryNote>\n\t\t";
             if (detallista.folioPedimentoInterno != null)
             {
-                cadena = cadena + "<detallista:referenceIdentification>" + detallista.folioPedimentoInterno + "</detallista:referenceIdentification>\n\t\t";
+                cadena = cadena + "<detallista:referenceIdentification>" + SecurityElement.Escape(detallista.folioPedimentoInterno) + "</detallista:referenceIdentification>\n\t\t";
             }
             if (detallista.fechaRecibo != null)
             {
-                cadena = cadena + "<detallista:ReferenceDate>" + detallista.fechaRecibo + "</detallista:ReferenceDate>\n\t\t";
+                cadena = cadena + "<detallista:ReferenceDate>" + SecurityElement.Escape(detallista.fechaRecibo) + "</detallista:ReferenceDate>\n\t\t";
             }
             cadena = cadena + "</detallista:DeliveryNote>\n\t\t";
             //----------------buyer-------------------
             cadena = cadena + "<detallista:buyer>\n\t\t";
             if (detallista.glnComprador != null)
             {
-                cadena = cadena + "<detallista:gln>" + detallista.glnComprador + "</detallista:gln>\n\t\t";
+                cadena = cadena + "<detallista:gln>" + SecurityElement.Escape(detallista.glnComprador) + "</detallista:gln>\n\t\t";
             }
             cadena = cadena + "<detallista:contactInformation>\n\t\t";
             if (detallista.IndentificadorComprador != null)
             {
-                cadena = cadena + "<detallista:personOrDepartmentName><detallista:text>" + detallista.IndentificadorComprador + "</detallista:text></detallista:personOrDepartmentName>\n\t\t";
+                cadena = cadena + "<detallista:personOrDepartmentName><detallista:text>" + SecurityElement.Escape(detallista.IndentificadorComprador) + "</detallista:text></detallista:personOrDepartmentName>\n\t\t";
             }
             cadena = cadena + "</detallista:contactInformation>\n\t\t";
             cadena = cadena + "</detallista:buyer>\n\t\t";
@@ -575,11 +576,11 @@ namespace TimbradoTelmevik
             cadena = cadena + "<detallista:seller>\n\t\t";
             if (detallista.glnVendedor != null)
             {
-                cadena = cadena + "<detallista:gln>" + detallista.glnVendedor + "</detallista:gln>\n\t\t";
+                cadena = cadena + "<detallista:gln>" + SecurityElement.Escape(detallista.glnVendedor) + "</detallista:gln>\n\t\t";
             }
             if (detallista.IndentificadorVendedor != null)
             {
-                cadena = cadena + "<detallista:alternatePartyIdentification type=\"SELLER_ASSIGNED_IDENTIFIER_FOR_A_PARTY\">" + detallista.IndentificadorVendedor + "</detallista:alternatePartyIdentification>\n\t\t";
+                cadena = cadena + "<detallista:alternatePartyIdentification type=\"SELLER_ASSIGNED_IDENTIFIER_FOR_A_PARTY\">" + SecurityElement.Escape(detallista.IndentificadorVendedor) + "</detallista:alternatePartyIdentification>\n\t\t";
             }
             cadena = cadena + "</detallista:seller>\n\t\t";
             // ---------------allowanceCharge--------------------
@@ -589,7 +590,7 @@ namespace TimbradoTelmevik
             cadena = cadena + "<detallista:rate base=\"INVOICE_VALUE\">\n\t\t";
             if (detallista.descuento != null)
             {
-                cadena = cadena + "<detallista:percentage>" + detallista.descuento.ToString() + "</detallista:percentage>\n\t\t";
+                cadena = cadena + "<detallista:percentage>" + SecurityElement.Escape(detallista.descuento.ToString()) + "</detallista:percentage>\n\t\t";
             }
 
             cadena = cadena + "</detallista:rate>\n\t\t";
@@ -608,17 +609,17 @@ namespace TimbradoTelmevik
                 cadena = cadena + "<detallista:tradeItemIdentification>\n\t\t";
                 if (DET.gtin != null)
                 {
-                    cadena = cadena + "<detallista:gtin>" + DET.gtin + "</detallista:gtin>\n\t\t";
+                    cadena = cadena + "<detallista:gtin>" + SecurityElement.Escape(DET.gtin) + "</detallista:gtin>\n\t\t";
                 }
                 cadena = cadena + "</detallista:tradeItemIdentification>\n\t\t";
                 if (DET.noIndentificacionAdicional != null)
                 {
-                    cadena = cadena + "<detallista:alternateTradeItemIdentification type=\"BUYER_ASSIGNED\">" + DET.noIndentificacionAdicional + "</detallista:alternateTradeItemIdentification>\n\t\t";
+                    cadena = cadena + "<detallista:alternateTradeItemIdentification type=\"BUYER_ASSIGNED\">" + SecurityElement.Escape(DET.noIndentificacionAdicional) + "</detallista:alternateTradeItemIdentification>\n\t\t";
                 }
                 cadena = cadena + "<detallista:tradeItemDescriptionInformation language=\"ES\">\n\t\t";
                 if (DET.logtext != null)
                 {
-                    cadena = cadena + "<detallista:longText>" + DET.logtext + "</detallista:longText>\n\t\t";
+                    cadena = cadena + "<detallista:longText>" + SecurityElement.Escape(DET.logtext) + "</detallista:longText>\n\t\t";
                 }
 
                 cadena = cadena + "</detallista:tradeItemDescriptionInformation>\n\t\t";

@@ -112,17 +112,19 @@ namespace TimbradoTelmevik
                 }
 
                 XmlNodeList emisorHijos = nodeEmisor.ChildNodes;
+                List<string> importados = new List<string>();
                 for (int i = 0; i < emisorHijos.Count; i++) {
                     XmlElement nodoEmisor_hijo = (XmlElement)emisorHijos.Item(i);
                     //Verificamos si en el xmlBase existe este nodo, de existir, sobreescribimos sus atributos, sino, lo importamos
-                    XmlNode nodoEmisorHijo_xb = miXml2.SelectSingleNode("Comprobante/" + name + "/" + nodoEmisor_hijo.Name);
+                    XmlNode nodoEmisorHijo_xb = importados.Contains(nodoEmisor_hijo.Name) ? null : miXml2.SelectSingleNode("Comprobante/" + name + "/" + nodoEmisor_hijo.Name);
                     // A child missing from the base is copied whole, with all its descendants,
-                    // under Comprobante/name. A child that already exists only has its matching
-                    // attributes overwritten.
+                    // under Comprobante/name, and so is each later child of the same name. A child
+                    // that already exists only has its matching attributes overwritten.
                     if (nodoEmisorHijo_xb == null) {
                         //El nodo no existe
                         nodoEmisorHijo_xb = miXml2.SelectSingleNode("Comprobante/" + name);
-                        XmlNode importnode = miXml.SelectSingleNode("Comprobante/" + name + "/" + nodoEmisor_hijo.Name).Clone();
+                        importados.Add(nodoEmisor_hijo.Name);
+                        XmlNode importnode = nodoEmisor_hijo.Clone();
                         // ImportNode is required because a node created in another XmlDocument
                         // cannot be appended directly.
                         XmlNode newNode = miXml2.ImportNode(importnode, true);

@@ -790,7 +790,9 @@ namespace TimbradoTelmevik.Proceso
                 Comprobante.Mercancias = Mercancias.ToArray(); 
             }
 
-            ListaDir= null;
+            // No address list is loaded here, so a customer number finds no address and the
+            // receptor's address from the TXT is kept.
+            ListaDir= new List<String>();
            
             //recorriendo datos addend
             foreach (string line in this.ContenidoDatos_Add)
@@ -1223,7 +1225,7 @@ namespace TimbradoTelmevik.Proceso
 
         /// <summary>
         /// Builds a single related document from its lines. Repeated keys overwrite earlier ones,
-        /// so one call gives at most one entry. Returns null when no field had a value.
+        /// so one call gives at most one entry. Returns an empty list when no field had a value.
         /// </summary>
         private List<PagosPagoDoctoRelacionado> ProcesaDoctoRelacionados(List<string> Datosdocto) { 
             List<PagosPagoDoctoRelacionado> ListaDocRelacionados = new List<PagosPagoDoctoRelacionado>();
@@ -1313,7 +1315,7 @@ namespace TimbradoTelmevik.Proceso
             {
                 ListaDocRelacionados.Add(DocumentoRelacionado);
                 return ListaDocRelacionados;
-            }else return null;
+            }else return ListaDocRelacionados;
         }
 
         /// <summary>
@@ -1483,11 +1485,11 @@ namespace TimbradoTelmevik.Proceso
                 //Hacemos la comparacion con el contenido de la linea para evitar generar un error con CAT O PMENOR
                 if (line.Contains("[")) {
                     if (Encabezado.Equals("[impuesto_total_trasladados]") && traslados.Count > 0){
-                        listatrasladados.AddRange(ListaimpuestosTrasladados(traslados));
+                        listatrasladados.AddRange(ListaimpuestosTrasladados(traslados) ?? new List<ComprobanteImpuestosTraslado>());
                         traslados= new List<string>();
                     }
                     if (Encabezado.Equals("[impuesto_total_retenidos]") && retenciones.Count > 0){
-                        listRetenciones.AddRange(ListaimpuestosRetenidos(retenciones));
+                        listRetenciones.AddRange(ListaimpuestosRetenidos(retenciones) ?? new List<ComprobanteImpuestosRetencion>());
                         retenciones= new List<string>();
                     }
                     Encabezado = line.ToLower().Trim().Replace(" ", "");

@@ -206,6 +206,32 @@ namespace TimbradoTelmevik.Tests
             Assert.Null(mercancias[1].Attribute("FraccionArancelaria"));
         }
 
+        [Fact]
+        public void PagosVersionUnoOmiteDocumentosRelacionadosSinValores()
+        {
+            XElement pago = Complemento("""
+                [PAGOS]
+                MONTO;100.00
+                [DOCRELACIONADO]
+                IDDOCUMENTO;
+                [DOCRELACIONADO]
+                IDDOCUMENTO;AAAAAAAA-0000-0000-0000-000000000004
+                [DOCRELACIONADO]
+                IMPPAGADO;
+                """).Element(Pago10 + "Pagos").Element(Pago10 + "Pago");
+
+            Assert.Equal(new[] { "AAAAAAAA-0000-0000-0000-000000000004" }, pago.Elements(Pago10 + "DoctoRelacionado").Select(d => d.Attr("IdDocumento")));
+        }
+
+        [Fact]
+        public void ComercioExteriorConNumeroDeClienteConservaElDomicilioDelReceptor()
+        {
+            XElement receptor = Complemento(ComercioExteriorTxt + "\n[DATOSADICIONALES]\nADIREC:NoCliente;C-1")
+                .Element(Cce11 + "ComercioExterior").Element(Cce11 + "Receptor");
+
+            Assert.Equal("Main St", receptor.Element(Cce11 + "Domicilio").Attr("Calle"));
+        }
+
         [Theory]
         [InlineData(true, "Pagos")]
         [InlineData(false, "ComercioExterior")]

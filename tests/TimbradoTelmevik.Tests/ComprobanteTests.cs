@@ -152,6 +152,25 @@ namespace TimbradoTelmevik.Tests
         }
 
         [Fact]
+        public void SeccionesDeTotalesConSoloElTotalNoInterrumpenLasDemas()
+        {
+            XElement impuestos = Xml("""
+                [IMPUESTO_TOTAL_RETENIDOS]
+                TOTAL;10.00
+                [IMPUESTO_TOTAL_TRASLADADOS]
+                TOTAL;16.00
+                [IMPUESTO_TOTAL_TRASLADADOS]
+                BASE;100.00
+                CODIGO;002
+                IMPORTE;16.00
+                """).Root.Element(Cfdi + "Impuestos");
+
+            Assert.Equal("10.00", impuestos.Attr("TotalImpuestosRetenidos"));
+            Assert.Equal("16.00", impuestos.Attr("TotalImpuestosTrasladados"));
+            Assert.Equal("002", impuestos.Element(Cfdi + "Traslados").Element(Cfdi + "Traslado").Attr("Impuesto"));
+        }
+
+        [Fact]
         public void EncabezadoDeConceptoConEspacioFinalConservaSusCampos()
         {
             XElement concepto = Xml("[CONCEPTOS] \nCLAVEPRODSERV;01010101\nIMPORTE;5.00\n[IMPUESTO_DETALLE_TRASLADO] \nBASE;5.00\nCODIGO;002\n")
