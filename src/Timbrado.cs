@@ -673,7 +673,7 @@ namespace TimbradoTelmevik
         /// </summary>
         public string Convierte(Decimal Numero)
         {
-            return letras(Numero, 2, "", Timbrado.MascaraSalidaDecimalDefault, true, false, false, false, false);
+            return letras(Numero, DecimalesDefault, SeparadorDecimalSalidaDefault, Timbrado.MascaraSalidaDecimalDefault, true, LetraCapitalDefault, ConvertirDecimalesDefault, ApocoparUnoParteEnteraDefault, ApocoparUnoParteDecimalDefault);
         }
 
         /// <summary>
@@ -736,26 +736,26 @@ namespace TimbradoTelmevik
                     //verifico que el número (dec) esté en el rango [1;9] ya que los números comprendidos en el intervalo (0;1) y (9;10) tienen una forma especial de escribirse
                     if (dec > 0 && dec < 10)
                         //Como el número (dec) está entre 1 y 9 lo escribo
-                        letras = _matriz[0, uni] + letras;
+                        letras = _matriz[UNI, uni] + letras;
                     //Sino verifico que (dec) esté en el rango [10; 19]
                     else if (dec >= 10 && dec < 20)
                         //Si (dec) está en el rango [10;19] lo escribo según la regla establecida por la M.1
-                        letras = letras + _matriz[1, uni];
+                        letras = letras + _matriz[DIECI, uni];
                     //Sino si (dec) vale 20 escribo "veinte"
                     else if (dec == 20)
                         letras = letras + " veinte";
                     //Sino si (dec) está entre (20;29)
                     else if (dec > 20 && dec < 30)
                         //Si el número está en el rango (20;30) concateno (veinti) y le resto la decena a (dec) -- 2X = "veinti"+(X1)
-                        letras = " veinti" + _matriz[0, uni].Substring(1);
+                        letras = " veinti" + _matriz[UNI, uni].Substring(1);
                     //Sino si (dec) está en el rango [30;99]
                     else if (dec >= 30 && dec < 100)
                         //Se concatena (y ) y se cambian los demás dígitos igual que en el caso de las unidades
                         if (uni != 0)
-                            letras = _matriz[2, dec / 10] + " y" + _matriz[0, uni] + letras;
+                            letras = _matriz[DECENA, dec / 10] + " y" + _matriz[UNI, uni] + letras;
                         else
                             //En el caso de las decenas exactas se escribe solo la decena (treinta-cincuenta-etc)
-                            letras = letras + _matriz[2, dec / 10];
+                            letras = letras + _matriz[DECENA, dec / 10];
 
                     //LA PARTE DE LAS CENTENAS SE ESCRIBE CON LA M.2
                     switch (cen)
@@ -776,13 +776,13 @@ namespace TimbradoTelmevik
                         case 9:
                             // The hundreds 5, 7 and 9 are irregular, so their whole word comes
                             // from row 3.
-                            letras = _matriz[3, x / 100] + letras;
+                            letras = _matriz[CENTENA, x / 100] + letras;
                             break;
                         default:
                             // The other hundreds are built as the unit word plus "cientos", so 2
                             // gives " doscientos". A hundreds digit of 1 is already handled above,
                             // and 0 writes nothing.
-                            if (x / 100 > 1) letras = _matriz[0, x / 100] + "cientos" + letras;
+                            if (x / 100 > 1) letras = _matriz[UNI, x / 100] + "cientos" + letras;
                             break;
                     }
                     //Apocopes
