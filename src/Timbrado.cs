@@ -239,7 +239,7 @@ namespace TimbradoTelmevik
                 {
                     // A rate below 1 is taken as a fraction and turned into a percentage, so 0.16
                     // becomes 16. A rate of 1 or more, such as 16, is kept as it is.
-                    impuesto.Tasa = Convert.ToDouble(double.Parse(element.GetAttribute("tasa")) < 1 ? double.Parse(element.GetAttribute("tasa")) * 100 : double.Parse(element.GetAttribute("tasa")));
+                    impuesto.Tasa = double.Parse(element.GetAttribute("tasa")) < 1 ? double.Parse(element.GetAttribute("tasa")) * 100 : double.Parse(element.GetAttribute("tasa"));
                 }
                 if (element.GetAttribute("importe") != "")
                 {
@@ -281,7 +281,7 @@ namespace TimbradoTelmevik
                 }
                 if (element.GetAttribute("tasa") != "")
                 {
-                    impuesto.Tasa = Convert.ToDouble(double.Parse(element.GetAttribute("tasa")) < 1 ? double.Parse(element.GetAttribute("tasa")) * 100 : double.Parse(element.GetAttribute("tasa")));
+                    impuesto.Tasa = double.Parse(element.GetAttribute("tasa")) < 1 ? double.Parse(element.GetAttribute("tasa")) * 100 : double.Parse(element.GetAttribute("tasa"));
                 }
                 if (element.GetAttribute("importe") != "")
                 {
@@ -702,7 +702,7 @@ namespace TimbradoTelmevik
             Num = (Int64)Math.Abs(Numero);
             // Only the absolute value of the integer part is converted, so the sign is dropped.
             // Values of 10^12 or more throw.
-            if (Num >= (Int64)1000000000000 | Num < 0) throw new ArgumentException("El número '" + Numero + "' excedió los límites del conversor: [0;1.000.000.000.000)");
+            if (Num >= 1000000000000 | Num < 0) throw new ArgumentException("El número '" + Numero + "' excedió los límites del conversor: [0;1.000.000.000.000)");
 
             if (Num == 0)
             {
@@ -835,7 +835,7 @@ namespace TimbradoTelmevik
                     // The cents are taken from the fraction and rounded with Math.Round, which
                     // rounds half to even: 12.345 gives 34.5, which becomes 34.
                     Int32 dcm = (Int32)(Math.Round((Double)((Numero - (Int64)Numero) * (Decimal)Math.Pow(10, Decimales)), 0));
-                    sbRes.Append("" + this.letras(((Decimal)dcm), 0, null, null, EsMascaraNumerica, false, false, ApocoparUnoParteDecimal && !EsMascaraNumerica, false) + " " + ((EsMascaraNumerica) ? "" : MascaraSalidaDecimal));
+                    sbRes.Append("" + this.letras(dcm, 0, null, null, EsMascaraNumerica, false, false, ApocoparUnoParteDecimal && !EsMascaraNumerica, false) + " " + ((EsMascaraNumerica) ? "" : MascaraSalidaDecimal));
                 }
                 else
                     if (EsMascaraNumerica)
