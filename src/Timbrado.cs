@@ -512,7 +512,6 @@ namespace TimbradoTelmevik
         /// </summary>
         private string detalle(Detallista detallista, List<Detalle> detalles)
         {
-            decimal NumCeros = 153250;
             detallista.code = "ZZZ";
 
             string cadena = "";
@@ -520,8 +519,6 @@ namespace TimbradoTelmevik
             if (detallista.entityType != null)
             { cadena = cadena + "<detallista:requestForPaymentIdentification><detallista:entityType>" + SecurityElement.Escape(detallista.entityType) + "</detallista:entityType></detallista:requestForPaymentIdentification>\n\t\t"; }
             //-----------------specialinstruction---------
-            bool first;
-            first = true;
             cadena = cadena + "<detallista:specialInstruction ";
             // The code attribute is written as the value alone, giving code="ZZZ".
             cadena = cadena + (detallista.code != null ? "code=\"" + detallista.code + "\"" : "");
@@ -598,11 +595,6 @@ namespace TimbradoTelmevik
             cadena = cadena + "</detallista:allowanceCharge>\n\t\t";
 
 
-            bool nivelItem;
-            bool aju;
-            bool ali;
-
-
             foreach (Detalle DET in detalles)
             {
                 cadena = cadena + "<detallista:lineItem type=\"SimpleInvoiceLineItemType\" number=\"" + DET.numeroSecuencial + "\">\n\t\t";
@@ -624,14 +616,11 @@ namespace TimbradoTelmevik
 
                 cadena = cadena + "</detallista:tradeItemDescriptionInformation>\n\t\t";
 
-                nivelItem = true;
                 cadena = cadena + "<detallista:invoicedQuantity unitOfMeasure=\"NA\">" + DET.cantidad + "</detallista:invoicedQuantity>\n\t\t";
                 cadena = cadena + "<detallista:grossPrice>\n\t\t";
-                aju = true;
                 cadena = cadena + "<detallista:Amount>" + DET.price + "</detallista:Amount>\n\t\t";
                 cadena = cadena + "</detallista:grossPrice>\n\t\t";
                 cadena = cadena + "<detallista:netPrice>\n\t\t";
-                ali = true;
                 cadena = cadena + "<detallista:Amount>" + DET.priceneto + "</detallista:Amount>\n\t\t";
                 cadena = cadena + "</detallista:netPrice>\n\t\t";
                 cadena = cadena + "<detallista:totalLineAmount>\n\t\t";
@@ -649,8 +638,6 @@ namespace TimbradoTelmevik
             }
 
             cadena = cadena + "<detallista:totalAmount>\n\t\t";
-            bool totitem;
-            totitem = true;
             // totalAmount receives the header subtotal, and TotalAllowanceCharge below receives
             // the header total.
             cadena = cadena + "<detallista:Amount>" + detallista.subTotal + "</detallista:Amount>\n\t\t";
@@ -693,7 +680,7 @@ namespace TimbradoTelmevik
             )
         {
             Int64 Num;
-            Int32 x, y, n, cen, dec, uni;
+            Int32 x, y, cen, dec, uni;
             String letras;
             //Variables para almacenar el resultado
             System.Text.StringBuilder sbRes = new StringBuilder();

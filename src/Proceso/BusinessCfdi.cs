@@ -71,7 +71,6 @@ namespace TimbradoTelmevik.Proceso
         string getValue(string line)
         {
             string resultado = "";
-            string name = "";
             string[] linea = line.Split(';');
             if (linea.Length > 1)
             {
