@@ -225,10 +225,10 @@ namespace TimbradoTelmevik
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
             xmldoc.LoadXml(xml);
-            XmlNodeList conceptos = xmldoc.GetElementsByTagName("Impuestos");
-            XmlNodeList cs = ((XmlElement)conceptos[0]).GetElementsByTagName("Traslado");
+            XmlNodeList nodosImpuestos = xmldoc.GetElementsByTagName("Impuestos");
+            XmlNodeList traslados = ((XmlElement)nodosImpuestos[0]).GetElementsByTagName("Traslado");
 
-            foreach (XmlElement element in cs)
+            foreach (XmlElement element in traslados)
             {
                 WS.impuesto impuesto = new WS.impuesto();
                 if (element.GetAttribute("impuesto") != "")
@@ -262,10 +262,10 @@ namespace TimbradoTelmevik
             XmlDocument xmldoc = new XmlDocument();
             xmldoc.XmlResolver = null;
             xmldoc.LoadXml(xml);
-            XmlNodeList conceptos = xmldoc.GetElementsByTagName("Impuestos");
-            XmlNodeList cs = ((XmlElement)conceptos[0]).GetElementsByTagName("Retencion");
+            XmlNodeList nodosImpuestos = xmldoc.GetElementsByTagName("Impuestos");
+            XmlNodeList retenciones = ((XmlElement)nodosImpuestos[0]).GetElementsByTagName("Retencion");
 
-            foreach (XmlElement element in cs)
+            foreach (XmlElement element in retenciones)
             {
                 WS.impuesto impuesto = new WS.impuesto();
                 if (element.GetAttribute("impuesto") != "")
@@ -301,11 +301,11 @@ namespace TimbradoTelmevik
         private static string quitarAddenda(XElement xml)
         {
 
-            XElement node123 = xml.Element("Addenda");
+            XElement nodoAddenda = xml.Element("Addenda");
 
-            if (node123 != null)
+            if (nodoAddenda != null)
             {
-                node123.Remove();
+                nodoAddenda.Remove();
 
                 return xml.ToString();
             }
@@ -337,22 +337,14 @@ namespace TimbradoTelmevik
         /// </summary>
         private string genera(string Encabezado, string Items)
         {//procesa todo lo de encabezado y detalle para generar el xml de la addenda
-            var conceptos = "";
-            Detallista mDetallista = new Detallista();
-            List<Detalle> mDetalle = new List<Detalle>();
+            string[] datosEncabezado = Encabezado.Split(new char[] { '|' });
+            string[] datosItems = Items.Split(new char[] { '|' });
 
-            string[] datos = null;
-            string[] datos1 = null;
-            datos = Encabezado.Split(new char[] { '|' });
-            datos1 = Items.Split(new char[] { '|' });
+            Detallista mDetallista = procesaEncabezado(datosEncabezado);
 
-            mDetallista = procesaEncabezado(datos);
+            List<Detalle> mDetalle = procesaDetalle(datosItems);
 
-            mDetalle = procesaDetalle(datos1);
-
-            conceptos = detalle(mDetallista, mDetalle);
-
-            return conceptos;
+            return detalle(mDetallista, mDetalle);
 
         }
 
