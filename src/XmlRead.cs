@@ -296,10 +296,10 @@ namespace TimbradoTelmevik
             reader = XmlReader.Create(new System.IO.StringReader(XML));
             reader.ReadToFollowing("VentaDetalle");
             bool isGraph = false;
-            bool isHeader = false;
+            bool isEnd = false;
             // Reading stops at the end tag of VentaDetalle or at the end of the input, whichever
             // comes first.
-            while (isHeader == false)
+            while (isEnd == false)
             {
                 if (reader.Read() == false)
                 {
@@ -375,7 +375,7 @@ namespace TimbradoTelmevik
                     case XmlNodeType.EndElement:
                         if (reader.Name.Equals("VentaDetalle"))
                         {
-                            isHeader = true;
+                            isEnd = true;
                         }
                         break;
 
