@@ -526,9 +526,9 @@ namespace TimbradoTelmevik.Proceso
                             // form falls back to the 1.0 parser.
                             if (lineaspago.Contains("VERSION;2.0"))
                             {
-                                ProcesoPagos procesopagados = new ProcesoPagos();
+                                ProcesoPagos procesopagos = new ProcesoPagos();
                                 V33.ComplementoSat complemento = new V33.ComplementoSat();
-                                complemento.Complemento = procesopagados.GeneraPagos(lineaspago);
+                                complemento.Complemento = procesopagos.GeneraPagos(lineaspago);
                                 complemento.NameSpace = "http://www.sat.gob.mx/Pagos20";
                                 complemento.Prefix = "pago20";
                                 // A null payments result (no payments parsed) adds no complement.
@@ -586,7 +586,7 @@ namespace TimbradoTelmevik.Proceso
         /// </summary>
         private V33.ComercioExterior11 ProcesaComExt(List<string> DatComExt)
         {
-            V33.ComercioExterior11 Comprobante = new V33.ComercioExterior11();
+            V33.ComercioExterior11 ComercioExterior = new V33.ComercioExterior11();
             V33.ComercioExteriorEmisor11 Emisor = new V33.ComercioExteriorEmisor11();
             V33.ComercioExteriorEmisorDomicilio Domicilio = new V33.ComercioExteriorEmisorDomicilio();
             V33.ComercioExteriorReceptorDomicilio DomicilioReceptor = new V33.ComercioExteriorReceptorDomicilio();
@@ -641,49 +641,49 @@ namespace TimbradoTelmevik.Proceso
                     switch (name)
                     {
                         case "certificadoorigen":
-                            Comprobante.CertificadoOrigen = Convert.ToInt32(value); 
-                            Comprobante.CertificadoOrigenSpecified = true;
+                            ComercioExterior.CertificadoOrigen = Convert.ToInt32(value); 
+                            ComercioExterior.CertificadoOrigenSpecified = true;
                             break;
                         case "clavedepedimento":
-                            Comprobante.ClaveDePedimento = value;
-                            Comprobante.ClaveDePedimentoSpecified = true;
+                            ComercioExterior.ClaveDePedimento = value;
+                            ComercioExterior.ClaveDePedimentoSpecified = true;
                             break;
                         case "incoterm":
                             // Enum.Parse is case-sensitive and throws if the value is not a member
                             // of c_INCOTERM.
-                            Comprobante.Incoterm = (V33.c_INCOTERM)Enum.Parse(typeof(V33.c_INCOTERM), value); 
-                            Comprobante.IncotermSpecified = true;
+                            ComercioExterior.Incoterm = (V33.c_INCOTERM)Enum.Parse(typeof(V33.c_INCOTERM), value); 
+                            ComercioExterior.IncotermSpecified = true;
                             break;
                         case "motivotraslado":
-                            Comprobante.MotivoTraslado = value; 
-                            Comprobante.MotivoTrasladoSpecified = true;
+                            ComercioExterior.MotivoTraslado = value; 
+                            ComercioExterior.MotivoTrasladoSpecified = true;
                             break;
                         case "numcertificadoorigen":
-                            Comprobante.NumCertificadoOrigen = value; 
+                            ComercioExterior.NumCertificadoOrigen = value; 
                             break;
                         case "numeroexportadorconfiable":
-                            Comprobante.NumeroExportadorConfiable = value; 
+                            ComercioExterior.NumeroExportadorConfiable = value; 
                             break;
                         case "observaciones":
-                            Comprobante.Observaciones = value; 
+                            ComercioExterior.Observaciones = value; 
                             break;
                         case "subdivision":
-                            Comprobante.Subdivision = Convert.ToInt32(value); 
-                            Comprobante.SubdivisionSpecified = true;
+                            ComercioExterior.Subdivision = Convert.ToInt32(value); 
+                            ComercioExterior.SubdivisionSpecified = true;
                             break;
                         case "tipocambiousd":
-                            Comprobante.TipoCambioUSD = Convert.ToDecimal(value);
+                            ComercioExterior.TipoCambioUSD = Convert.ToDecimal(value);
                             // A zero or negative rate is stored but left unspecified, so it is not
                             // serialized.
-                            if(Comprobante.TipoCambioUSD>0) { Comprobante.TipoCambioUSDSpecified = true; }
+                            if(ComercioExterior.TipoCambioUSD>0) { ComercioExterior.TipoCambioUSDSpecified = true; }
                             
                             break;
                         case "tipooperacion":
-                            Comprobante.TipoOperacion = value; 
+                            ComercioExterior.TipoOperacion = value; 
                             break;
                         case "totalusd":
-                            Comprobante.TotalUSD = value; 
-                            Comprobante.TotalUSDSpecified = true;
+                            ComercioExterior.TotalUSD = value; 
+                            ComercioExterior.TotalUSDSpecified = true;
                             break;
                     }
 
@@ -781,12 +781,12 @@ namespace TimbradoTelmevik.Proceso
             if (DatosDestinatarios.Count > 0) { 
                
                 DestinatarioList = ProcesaDestinarios(DatosDestinatarios);
-                Comprobante.Destinatario = DestinatarioList.ToArray(); 
+                ComercioExterior.Destinatario = DestinatarioList.ToArray(); 
             
             }
             if (DatosMercancias.Count > 0) { 
                 Mercancias = ProcesaMercancias(DatosMercancias);
-                Comprobante.Mercancias = Mercancias.ToArray(); 
+                ComercioExterior.Mercancias = Mercancias.ToArray(); 
             }
 
             // No address list is loaded here, so a customer number finds no address and the
@@ -818,11 +818,11 @@ namespace TimbradoTelmevik.Proceso
 
 
             Receptor.Domicilio = DomicilioReceptor;
-            Comprobante.Receptor = Receptor;
+            ComercioExterior.Receptor = Receptor;
             Emisor.Domicilio = Domicilio;
-            Comprobante.Emisor = Emisor;
-            Comprobante.Propietario = PropietarioList.ToArray();
-            return Comprobante;
+            ComercioExterior.Emisor = Emisor;
+            ComercioExterior.Propietario = PropietarioList.ToArray();
+            return ComercioExterior;
         }
 
         /// <summary>
