@@ -591,12 +591,9 @@ namespace TimbradoTelmevik.Proceso
             V33.ComercioExteriorEmisorDomicilio Domicilio = new V33.ComercioExteriorEmisorDomicilio();
             V33.ComercioExteriorReceptorDomicilio DomicilioReceptor = new V33.ComercioExteriorReceptorDomicilio();
             List<V33.ComercioExteriorMercancia> Mercancias = new List<V33.ComercioExteriorMercancia>();
-            List<V33.ComercioExteriorMercanciaDescripcionesEspecificas> DescripcionesEspecificasList = new List<V33.ComercioExteriorMercanciaDescripcionesEspecificas>();
-            V33.ComercioExteriorMercanciaDescripcionesEspecificas DescripcionesEspecificas = new V33.ComercioExteriorMercanciaDescripcionesEspecificas();
             V33.ComercioExteriorReceptor11 Receptor = new V33.ComercioExteriorReceptor11();
             V33.ComercioExteriorPropietario Propietario = new V33.ComercioExteriorPropietario();
             List<V33.ComercioExteriorPropietario> PropietarioList = new List<V33.ComercioExteriorPropietario>();
-            V33.ComercioExteriorDestinatario11 Destinatario = new V33.ComercioExteriorDestinatario11();
             List<V33.ComercioExteriorDestinatario11> DestinatarioList = new List<V33.ComercioExteriorDestinatario11>();
             List<String> DatosMercancias = new List<string>();
             List<String> DatosDestinatarios = new List<string>();
@@ -1600,7 +1597,6 @@ namespace TimbradoTelmevik.Proceso
         {
             ComprobanteImpuestosTraslado Traslado=new ComprobanteImpuestosTraslado();
             string encabezado = "";
-            List<String> impuesto = new List<String>();
             string impuestoname = "";
             string valor = "";
             int cantreg=0;
@@ -1724,7 +1720,6 @@ namespace TimbradoTelmevik.Proceso
         {
             ComprobanteImpuestosRetencion Retencion=new ComprobanteImpuestosRetencion();
             string encabezado = "";
-            List<String> retenido = new List<String>();
             string retenidoname = "";
             string valor = "";
             int cantreg = 0;
